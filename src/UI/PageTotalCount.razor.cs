@@ -1,0 +1,74 @@
+namespace Oblalix.Web.UI;
+
+/// <summary>
+/// Table footer showing the total record count and a page-size selector.
+/// </summary>
+public class PageTotalCount : ComponentBase
+{
+    [Parameter]
+    public long Total { get; set; }
+
+    [Parameter]
+    public int PageSize { get; set; }
+
+    [Parameter]
+    public string? PageSizeStr { get; set; }
+
+    /// <summary>
+    /// Must be set, because the option loop enumerates it without a null check.
+    /// </summary>
+    [Parameter]
+    public int[] PageSizeItems { get; set; }
+
+    [Parameter]
+    public List<int>? PageSizeItems2 { get; set; }
+
+    [Parameter]
+    public Action<string>? OnPageSize { get; set; }
+
+    private string? id;
+
+    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    {
+        __builder.OpenElement(0, "span");
+        __builder.AddAttribute(1, "class", "table-total");
+        __builder.AddAttribute(2, "id", id);
+        __builder.OpenElement(3, "span");
+        __builder.AddMarkupContent(4, "共 ");
+        __builder.AddContent(5, Total);
+        __builder.AddMarkupContent(6, " 条记录，每页显示");
+        __builder.CloseElement();
+        __builder.AddMarkupContent(7, " ");
+        __builder.OpenComponent<Select<int, string>>(8);
+        __builder.AddComponentParameter(9, "DefaultValue", PageSize);
+        // Selecting a size stores its label in PageSizeStr, which is echoed in the last span of
+        // the footer.
+        __builder.AddComponentParameter(10, "OnSelectedItemChanged", EventCallback.Factory.Create<string>(this, (string item) => PageSizeStr = item));
+        __builder.AddComponentParameter(11, "Style", "width: 80px;");
+        __builder.AddComponentParameter(12, "SelectOptions", (RenderFragment)((__builder2) =>
+        {
+            foreach (var size in PageSizeItems)
+            {
+                __builder2.OpenComponent<SelectOption<int, string>>(13);
+                __builder2.AddComponentParameter(14, "Label", size.ToString());
+                __builder2.AddComponentParameter(15, "Value", size);
+                __builder2.CloseComponent();
+            }
+        }));
+        __builder.CloseComponent();
+        __builder.AddMarkupContent(16, " ");
+        __builder.AddMarkupContent(17, "<span>条记录</span> ");
+        __builder.OpenElement(18, "span");
+        __builder.AddContent(19, PageSizeStr);
+        __builder.CloseElement();
+        __builder.CloseElement();
+    }
+
+    protected override void OnInitialized()
+    {
+        // Created once per instance, so the element id stays the same across renders and differs
+        // between footers. It takes the form "P_" followed by a 36-character GUID.
+        id = "P_" + Guid.NewGuid().ToString();
+        base.OnInitialized();
+    }
+}
