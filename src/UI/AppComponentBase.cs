@@ -2,7 +2,6 @@ using AntDesign;
 using AntDesign.TableModels;
 using Volo.Abp.Application.Services;
 using Microsoft.AspNetCore.Components;
-using Oblalix.Web.UI.Common;
 
 namespace Oblalix.Web.UI;
 
