@@ -1,0 +1,81 @@
+using System.ComponentModel.DataAnnotations;
+using Oblalix.Web.Foundation;
+using Volo.Abp.Application.Dtos;
+
+namespace Oblalix.Web.UI.Example.Services;
+
+/// <summary>
+/// 物料
+/// </summary>
+public class ItemDto : IEntityDto<Guid>
+{
+    public Guid Id { get; set; }
+    public string Code { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+    public string? CategoryCode { get; set; }
+    public string? CategoryName { get; set; }
+    public bool IsEnabled { get; set; }
+    public bool? IsHazardous { get; set; }
+    public int Stock { get; set; }
+    public List<UploadFileInfo>? Images { get; set; }
+    public List<UploadFileInfo>? Attachments { get; set; }
+    public string? Avatar { get; set; }
+
+    /// <summary>
+    /// 锁定的物料不能删除，也不能勾选
+    /// </summary>
+    public bool IsLocked { get; set; }
+}
+
+public class CreateUpdateItemDto
+{
+    [Required]
+    [Display(Name = "编码")]
+    [StringLength(20)]
+    public string? Code { get; set; }
+
+    [Required]
+    [Display(Name = "名称")]
+    public string? Name { get; set; }
+
+    [Display(Name = "类别编码")]
+    public string? CategoryCode { get; set; }
+
+    [Display(Name = "类别名称")]
+    public string? CategoryName { get; set; }
+
+    [Display(Name = "启用")]
+    public bool? IsEnabled { get; set; } = true;
+
+    [Display(Name = "危险品")]
+    public bool? IsHazardous { get; set; }
+
+    [Display(Name = "库存")]
+    [Range(0, 100000)]
+    public int Stock { get; set; }
+
+    public List<UploadFileInfo>? Images { get; set; }
+    public List<UploadFileInfo>? Attachments { get; set; }
+    public string? Avatar { get; set; }
+}
+
+/// <summary>
+/// 批量设置类别
+/// </summary>
+public class BatchCategoryInput
+{
+    [Required]
+    [Display(Name = "类别")]
+    public string? CategoryCode { get; set; }
+
+    public string? CategoryName { get; set; }
+}
+
+public class ItemListInput
+{
+    public int SkipCount { get; set; }
+    public int MaxResultCount { get; set; } = 10;
+    public string? Sorting { get; set; }
+    public string? Filter { get; set; }
+    public string? Keyword { get; set; }
+}
