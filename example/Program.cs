@@ -11,6 +11,8 @@ using Volo.Abp.Localization;
 using Volo.Abp.Settings;
 
 var builder = WebApplication.CreateBuilder(args);
+// The library's and AntDesign's static files are served from their packages in every environment.
+builder.WebHost.UseStaticWebAssets();
 
 builder.Services.AddRazorComponents().AddInteractiveServerComponents();
 builder.Services.AddAntDesign();
@@ -36,7 +38,6 @@ BreadcrumbHome.Register("/items", "/items");
 
 var app = builder.Build();
 
-app.UseStaticFiles();
 app.UseAntiforgery();
 app.MapStaticAssets();
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode();

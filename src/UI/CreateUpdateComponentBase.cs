@@ -10,6 +10,18 @@ public class CreateUpdateComponentBase<TCreateInput, TExtraInput>
 {
     [Parameter]
     public virtual ExpandInputOption<TCreateInput, TExtraInput> ExtraModels { get; set; }
+
+    protected override void OnParametersSet()
+    {
+        // ExtraFeedbackComponent hands on only ExtraModels, so its master data becomes this form's
+        // Options before the base check runs.
+        if (Options is null && ExtraModels is not null)
+        {
+            Options = new ExpandInputOption<TCreateInput> { MasterData = ExtraModels.MasterData, IsEdit = ExtraModels.IsEdit };
+        }
+
+        base.OnParametersSet();
+    }
 }
 
 public class CreateUpdateComponentBase<TCreateInput>

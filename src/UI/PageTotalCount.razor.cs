@@ -42,8 +42,13 @@ public class PageTotalCount : ComponentBase
         __builder.OpenComponent<Select<int, string>>(8);
         __builder.AddComponentParameter(9, "DefaultValue", PageSize);
         // Selecting a size stores its label in PageSizeStr, which is echoed in the last span of
-        // the footer.
-        __builder.AddComponentParameter(10, "OnSelectedItemChanged", EventCallback.Factory.Create<string>(this, (string item) => PageSizeStr = item));
+        // the footer, and hands it on to OnPageSize. The options carry no item, so the label comes
+        // from the selected value.
+        __builder.AddComponentParameter(10, "ValueChanged", EventCallback.Factory.Create<int>(this, (int size) =>
+        {
+            PageSizeStr = size.ToString();
+            OnPageSize?.Invoke(PageSizeStr);
+        }));
         __builder.AddComponentParameter(11, "Style", "width: 80px;");
         __builder.AddComponentParameter(12, "SelectOptions", (RenderFragment)((__builder2) =>
         {
