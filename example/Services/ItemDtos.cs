@@ -29,12 +29,12 @@ public class ItemDto : IEntityDto<Guid>
 
 public class CreateUpdateItemDto
 {
-    [Required]
+    [Required(ErrorMessage = "{0}不能为空")]
     [Display(Name = "编码")]
-    [StringLength(20)]
+    [StringLength(20, ErrorMessage = "{0}最多 {1} 个字符")]
     public string? Code { get; set; }
 
-    [Required]
+    [Required(ErrorMessage = "{0}不能为空")]
     [Display(Name = "名称")]
     public string? Name { get; set; }
 
@@ -51,12 +51,26 @@ public class CreateUpdateItemDto
     public bool? IsHazardous { get; set; }
 
     [Display(Name = "库存")]
-    [Range(0, 100000)]
+    [Range(0, 100000, ErrorMessage = "{0}必须在 {1} 到 {2} 之间")]
     public int Stock { get; set; }
 
     public List<UploadFileInfo>? Images { get; set; }
     public List<UploadFileInfo>? Attachments { get; set; }
     public string? Avatar { get; set; }
+
+    public static CreateUpdateItemDto From(ItemDto item) => new()
+    {
+        Code = item.Code,
+        Name = item.Name,
+        CategoryCode = item.CategoryCode,
+        CategoryName = item.CategoryName,
+        IsEnabled = item.IsEnabled,
+        IsHazardous = item.IsHazardous,
+        Stock = item.Stock,
+        Images = item.Images,
+        Attachments = item.Attachments,
+        Avatar = item.Avatar
+    };
 }
 
 /// <summary>
