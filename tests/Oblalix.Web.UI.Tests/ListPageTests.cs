@@ -111,9 +111,12 @@ public class ListPageTests : UiTestContext
         string Header() => page.Find("thead .ant-checkbox").ClassName!;
         IElement Box(int row) => page.FindAll("tbody input[type=checkbox]")[row];
 
-        Assert.True(Box(1).HasAttribute("disabled"));
-        page.Find("thead input[type=checkbox]").Change(true);
-        Assert.Equal([1, 3, 4], page.Instance.Store.SelectedIds.Order());
+        page.WaitForAssertion(() => Assert.True(Box(1).HasAttribute("disabled")));
+        page.WaitForAssertion(() =>
+        {
+            page.Find("thead input[type=checkbox]").Change(true);
+            Assert.Equal([1, 3, 4], page.Instance.Store.SelectedIds.Order());
+        });
 
         await page.InvokeAsync(() => page.Instance.Paginate(2, 4));
         Assert.DoesNotContain("checked", Header());
