@@ -50,6 +50,10 @@ public abstract class UiTestContext : BunitContext
         Auth = AddAuthorization();
         Auth.SetAuthorized("tester");
         JSInterop.Mode = JSRuntimeMode.Loose;
+        // AntDesign's selects and grids measure their elements through JS.
+        JSInterop.Setup<AntDesign.JsInterop.HtmlElement>(_ => true).SetResult(new());
+        JSInterop.Setup<AntDesign.JsInterop.DomRect>(_ => true).SetResult(new());
+        JSInterop.Setup<AntDesign.JsInterop.Window>(_ => true).SetResult(new());
         SetRendererInfo(new RendererInfo("Server", true));
         Container = Render<AntContainer>();
         Get<MessageService>().Config(new MessageGlobalConfig { Duration = 0.01 });
