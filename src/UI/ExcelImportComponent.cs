@@ -266,6 +266,13 @@ public class ExcelImportComponent : AppComponentBasic
             }
 
             var result = await ImportByFileKeyAsync(fileKey);
+            // A session begun meanwhile (dialog reopened or a new file chosen) owns the dialog
+            // now, so this stale result is dropped.
+            if (sessionId != _sessionId)
+            {
+                return;
+            }
+
             if (result is null)
             {
                 SetFailure("导入失败", "未获取到导入结果，请稍后重试。");
@@ -309,7 +316,7 @@ public class ExcelImportComponent : AppComponentBasic
         }
 
         // Only the session that started this import may reopen and repaint the dialog. An older
-        // run still finishes its work but stays silent.
+        // run stays silent.
         if (sessionId == _sessionId)
         {
             _visible = true;
