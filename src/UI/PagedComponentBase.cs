@@ -443,7 +443,8 @@ public abstract class PagedComponentBase<TService, TDto, TKey>
 
         if (filterStrings.Count > 0)
         {
-            Filter = filterStrings.JoinAsString(" ").Substring(4);
+            // The first clause's connector ("and " or "or ") is cut.
+            Filter = filterStrings.JoinAsString(" ").Split(' ', 2)[1];
         }
 
         // Rows chosen under another filter may no longer match, so the selection is cleared.

@@ -98,7 +98,7 @@ public class ListPageTests : UiTestContext
         await page.InvokeAsync(() => page.Instance.Change(filtered));
         Assert.Equal(1, page.Instance.Store.Count);
 
-        await page.InvokeAsync(() => page.Instance.Change(Query([], Filter<string>("Name", "R", TableFilterCompareOperator.NotEquals))));
+        await page.InvokeAsync(() => page.Instance.Change(Query([], Filter<string>("Name", "R", TableFilterCompareOperator.NotEquals, TableFilterCondition.Or))));
         Assert.Equal("Name.Equals(\"R\") == false", page.Instance.FilterValue);
         Assert.Equal(0, page.Instance.Store.Count);
     }
