@@ -2,18 +2,12 @@ namespace Oblalix.Web.UI.Tests;
 
 public class DialogTests : UiTestContext
 {
-    private IRenderedComponent<TestListPage> Page()
-    {
-        Get<NavigationManager>().NavigateTo("/items");
-        return Render<TestListPage>();
-    }
-
     private void ClickOk() => Container.Find(".ant-modal-footer .ant-btn-primary").Click();
 
     [Fact]
     public async Task J6_Dialog_ValidatesThenSavesAndCloses()
     {
-        var page = Page();
+        var page = RenderPage();
         var input = new Row();
         var saved = new List<string?>();
         var dialog = await page.InvokeAsync(() => page.Instance.Dialog(input, isEdit: true));
@@ -38,7 +32,7 @@ public class DialogTests : UiTestContext
     [Fact]
     public async Task Dialog_RefusalShowsItsMessageAndKeepsTheDialogOpen()
     {
-        var page = Page();
+        var page = RenderPage();
         var dialog = await page.InvokeAsync(() => page.Instance.Dialog(new Row { Name = "dup" }));
         dialog.OnOk = _ => throw new Exception("保存失败", new Exception("：编码已存在"));
         Container.WaitForAssertion(() => Assert.Single(Container.FindAll(".test-form")));
@@ -70,7 +64,7 @@ public class DialogTests : UiTestContext
     [Fact]
     public async Task J7_Drawer_ShowsTheFormWithItsDrawerRef()
     {
-        var page = Page();
+        var page = RenderPage();
         await page.InvokeAsync(() => page.Instance.Drawer(new Row { Name = "shown" }));
         Container.WaitForAssertion(() => Assert.Contains("shown in-drawer", Container.Find(".test-form").TextContent));
     }
@@ -78,7 +72,7 @@ public class DialogTests : UiTestContext
     [Fact]
     public async Task J8_ExtraDialog_GivesTheFormItsExtraDataAndValidates()
     {
-        var page = Page();
+        var page = RenderPage();
         var input = new ExpandInputOption<Row, string> { MasterData = new Row(), ExtraData1 = "extra" };
         var saved = 0;
         var dialog = await page.InvokeAsync(() => page.Instance.ExtraDialog(input));

@@ -7,12 +7,6 @@ namespace Oblalix.Web.UI.Tests;
 
 public class ListPageTests : UiTestContext
 {
-    private IRenderedComponent<TestListPage> RenderPage(int? size = null, int? index = null)
-    {
-        Get<NavigationManager>().NavigateTo(size is null ? "/items" : $"/items?size={size}&index={index ?? 1}");
-        return Render<TestListPage>();
-    }
-
     private static QueryModel<Row> Query(ITableSortModel[] sorts, params ITableFilterModel[] filters) => new(1, 8, 0, sorts, filters);
 
     private static FilterModel<T> Filter<T>(string field, object? value, TableFilterCompareOperator op, TableFilterCondition condition = TableFilterCondition.And) =>

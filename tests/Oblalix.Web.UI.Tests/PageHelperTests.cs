@@ -10,12 +10,6 @@ namespace Oblalix.Web.UI.Tests;
 
 public class PageHelperTests : UiTestContext
 {
-    private IRenderedComponent<TestListPage> Page()
-    {
-        Get<NavigationManager>().NavigateTo("/items?size=8&index=1");
-        return Render<TestListPage>();
-    }
-
     private static AbpRemoteCallException Remote(int status, string? message = null) =>
         new(new RemoteServiceErrorInfo { Message = message }) { HttpStatusCode = status };
 
@@ -45,7 +39,7 @@ public class PageHelperTests : UiTestContext
     [MemberData(nameof(Failures))]
     public async Task J10_TryCatch_ShowsTheMessageOfEachKind(string expected, Exception failure)
     {
-        var page = Page();
+        var page = RenderPage(8);
         await page.InvokeAsync(() => page.Instance.Try(() => throw failure));
         Container.WaitForAssertion(() => Assert.Contains(expected, Shown));
         Assert.False(page.Instance.Loading);
@@ -54,7 +48,7 @@ public class PageHelperTests : UiTestContext
     [Fact]
     public async Task TryCatch_Remote401GoesToLoginAndRethrowLeavesDisplayToCaller()
     {
-        var page = Page();
+        var page = RenderPage(8);
         await page.InvokeAsync(() => page.Instance.Try(() => throw Remote(401)));
         Assert.Equal("http://localhost/account/login?returnUrl=http%3A%2F%2Flocalhost%2Fitems%3Fsize%3D8%26index%3D1", Get<NavigationManager>().Uri);
 
@@ -66,7 +60,7 @@ public class PageHelperTests : UiTestContext
     [Fact]
     public async Task Loading_ForcedDuringLoadRunsOnceMoreAfterIt_UnforcedIsDropped()
     {
-        var page = Page();
+        var page = RenderPage(8);
         var runs = 0;
         Func<Task> load = null!;
         load = async () =>
@@ -94,7 +88,7 @@ public class PageHelperTests : UiTestContext
     public async Task NotInteractive_RecordDoesNotLoadAndAuxKeysAreNotUsedUp()
     {
         SetRendererInfo(new RendererInfo("Static", false));
-        var page = Page();
+        var page = RenderPage(8);
         var record = Render<TestRecordPage>();
         var runs = 0;
         await page.InvokeAsync(() => page.Instance.Aux("k", () => { runs++; return Task.CompletedTask; }));
@@ -119,7 +113,7 @@ public class PageHelperTests : UiTestContext
     [Fact]
     public async Task J12_FilesAndNavigationHelpers()
     {
-        var page = Page();
+        var page = RenderPage(8);
 
         await page.InvokeAsync(() => page.Instance.Save("a.xlsx", [1, 2, 3]));
         Assert.Equal(["a.xlsx", "AQID"], JSInterop.VerifyInvoke("saveAsFile").Arguments);

@@ -64,6 +64,15 @@ public abstract class UiTestContext : BunitContext
     protected string Shown => Container.Markup;
 
     protected T Get<T>() where T : notnull => ((IServiceProvider)Services).GetRequiredService<T>();
+
+    /// <summary>
+    /// Renders the test list page at "/items", with "?size=&amp;index=" when a size is given.
+    /// </summary>
+    protected IRenderedComponent<TestListPage> RenderPage(int? size = null, int? index = null)
+    {
+        Get<NavigationManager>().NavigateTo(size is null ? "/items" : $"/items?size={size}&index={index ?? 1}");
+        return Render<TestListPage>();
+    }
 }
 
 public class Row : IEntityDto<int>
