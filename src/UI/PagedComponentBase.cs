@@ -377,8 +377,8 @@ public abstract class PagedComponentBase<TService, TDto, TKey>
                 {
                     filterObj = tableFilter.Value.ToString()!;
 
-                    // Numeric columns are inserted bare. Other values are quoted.
-                    if (filterModel is not FilterModel<int> && filterModel is not FilterModel<int?> && filterModel is not FilterModel<double> && filterModel is not FilterModel<double?>)
+                    // Numeric and bool columns are inserted bare. Other values, bool? among them, are quoted.
+                    if (filterModel is not FilterModel<int> && filterModel is not FilterModel<int?> && filterModel is not FilterModel<double> && filterModel is not FilterModel<double?> && filterModel is not FilterModel<bool>)
                     {
                         // Backslashes are escaped before quotes, so the escapes added for quotes
                         // are not doubled. For example, a"b\c becomes "a\"b\\c".

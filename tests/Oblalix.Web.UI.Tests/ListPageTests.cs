@@ -65,12 +65,13 @@ public class ListPageTests : UiTestContext
             Filter<string>("Name", "a\"b\\c", TableFilterCompareOperator.Contains),
             Filter<int>("Stock", 5, TableFilterCompareOperator.GreaterThan, TableFilterCondition.Or),
             Filter<string>("Code", null, TableFilterCompareOperator.IsNull),
+            Filter<bool>("Locked", true, TableFilterCompareOperator.Equals),
             Filter<string>("Name", null, TableFilterCompareOperator.Equals));
 
         await page.InvokeAsync(() => page.Instance.Change(query));
 
         Assert.Equal("Name asc, Code desc", page.Instance.SortingValue);
-        Assert.Equal("Name.Contains(\"a\\\"b\\\\c\") or Stock> 5 and Code== null", page.Instance.FilterValue);
+        Assert.Equal("Name.Contains(\"a\\\"b\\\\c\") or Stock> 5 and Code== null and Locked.Equals(True)", page.Instance.FilterValue);
         Assert.Equal($"list 0 8 Name asc, Code desc {page.Instance.FilterValue}", Service.Calls[^1]);
 
         await page.InvokeAsync(() => page.Instance.Reset());
