@@ -1,23 +1,23 @@
 // Browser functions that the library calls through IJSRuntime.
 
-// Saves base64 bytes as a download named fileName.
-window.saveAsFile = function (fileName, base64) {
+// Clicks a temporary link to href; download names the saved file ('' keeps the server's name).
+function clickDownloadLink(href, download) {
     const link = document.createElement('a');
-    link.download = fileName;
-    link.href = 'data:application/octet-stream;base64,' + base64;
+    link.href = href;
+    link.download = download;
     document.body.appendChild(link);
     link.click();
     document.body.removeChild(link);
+}
+
+// Saves base64 bytes as a download named fileName.
+window.saveAsFile = function (fileName, base64) {
+    clickDownloadLink('data:application/octet-stream;base64,' + base64, fileName);
 };
 
 // Starts a download of url; a blank fileName keeps the server's name.
 window.triggerFileDownload = function (fileName, url) {
-    const link = document.createElement('a');
-    link.href = url;
-    link.download = fileName ?? '';
-    document.body.appendChild(link);
-    link.click();
-    document.body.removeChild(link);
+    clickDownloadLink(url, fileName ?? '');
 };
 
 // Copies text to the clipboard and answers whether it worked.
