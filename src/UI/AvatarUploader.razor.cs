@@ -211,7 +211,7 @@ public class AvatarUploader : ComponentBase
             builder.OpenElement(10, "div");
             builder.AddAttribute(11, "class", "avatar-uploader-empty");
             // The initial's font is 40% of Size: 96 gives 38.4px.
-            builder.AddAttribute(12, "style", "width: 100%; height: 100%; font-size: " + (Size * 0.4) + "px;");
+            builder.AddAttribute(12, "style", "width: 100%; height: 100%; font-size: " + (Size * 0.4).ToString(System.Globalization.CultureInfo.InvariantCulture) + "px;");
             builder.AddContent(13, Initial);
             builder.CloseElement();
         }
@@ -237,7 +237,7 @@ public class AvatarUploader : ComponentBase
         {
             uploadContent.OpenElement(24, "div");
             uploadContent.AddAttribute(25, "class", "avatar-uploader-half");
-            uploadContent.AddAttribute(26, "style", "width: " + halfWidth + "px; height: " + Size + "px;");
+            uploadContent.AddAttribute(26, "style", "width: " + halfWidth.ToString(System.Globalization.CultureInfo.InvariantCulture) + "px; height: " + Size + "px;");
             uploadContent.AddAttribute(27, "title", hasAvatar ? "更换头像" : "上传头像");
             uploadContent.OpenComponent<SvgUpload>(28);
             uploadContent.AddComponentParameter(29, "Width", "16");
@@ -254,7 +254,7 @@ public class AvatarUploader : ComponentBase
         {
             builder.OpenElement(32, "div");
             builder.AddAttribute(33, "class", "avatar-uploader-half avatar-uploader-half-delete");
-            builder.AddAttribute(34, "style", "width: " + halfWidth + "px; height: " + Size + "px;");
+            builder.AddAttribute(34, "style", "width: " + halfWidth.ToString(System.Globalization.CultureInfo.InvariantCulture) + "px; height: " + Size + "px;");
             builder.AddAttribute(35, "title", "移除头像");
             builder.AddAttribute(36, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, RemoveAvatarAsync));
             builder.OpenComponent<SvgClose>(37);

@@ -201,7 +201,9 @@ public class ExcelImportComponent : AppComponentBasic
     private void StartUploadWatchdog()
     {
         StopUploadWatchdog();
-        _uploadWatchdog = new System.Threading.Timer(_ =>
+        // Timer callbacks run on a thread-pool thread, so the check and the change are marshalled
+        // through InvokeAsync, where a completed upload cannot enter Processing between them.
+        _uploadWatchdog = new System.Threading.Timer(_ => _ = InvokeAsync(() =>
         {
             if (Phase != ExcelImportPhase.Uploading)
             {
@@ -211,10 +213,8 @@ public class ExcelImportComponent : AppComponentBasic
             _failureTitle = "上传超时";
             _failureDetail = "文件上传长时间没有响应，请检查网络后重新选择文件。";
             Phase = ExcelImportPhase.Failed;
-            // Timer callbacks run on a thread-pool thread, so rendering has to be marshalled
-            // through InvokeAsync.
-            _ = InvokeAsync(StateHasChanged);
-        }, null, UploadWatchdogMilliseconds, Timeout.Infinite);
+            StateHasChanged();
+        }), null, UploadWatchdogMilliseconds, Timeout.Infinite);
     }
 
     private void StopUploadWatchdog()
@@ -298,6 +298,10 @@ public class ExcelImportComponent : AppComponentBasic
                 Phase = ExcelImportPhase.ValidationFailed;
             }
         }
+        catch (Exception) when (sessionId != _sessionId)
+        {
+            // A stale import's failure is dropped like its result.
+        }
         catch (UserFriendlyException ex)
         {
             // The message of a UserFriendlyException is shown as it is. Other exceptions fall back
@@ -311,8 +315,12 @@ public class ExcelImportComponent : AppComponentBasic
         finally
         {
             // The timer is stopped on every exit path, including the early returns and exceptions
-            // above.
-            StopTimer();
+            // above. A stale run leaves it alone: BeginSession stopped its own, and a running timer
+            // belongs to the new session.
+            if (sessionId == _sessionId)
+            {
+                StopTimer();
+            }
         }
 
         // Only the session that started this import may reopen and repaint the dialog. An older
@@ -463,9 +471,17 @@ public class ExcelImportComponent : AppComponentBasic
         }
 
         // The response must be a JSON array. Web options read property names case-insensitively.
-        // The first entry with a non-blank Key wins, and an empty array yields null.
-        var uploadFiles = JsonSerializer.Deserialize<List<UploadFileInfo>>(response, JsonSerializerOptions.Web);
-        return uploadFiles?.FirstOrDefault(x => !string.IsNullOrWhiteSpace(x.Key))?.Key;
+        // The first entry with a non-blank Key wins, and an empty array or any other body yields
+        // null.
+        try
+        {
+            var uploadFiles = JsonSerializer.Deserialize<List<UploadFileInfo>>(response, JsonSerializerOptions.Web);
+            return uploadFiles?.FirstOrDefault(x => !string.IsNullOrWhiteSpace(x.Key))?.Key;
+        }
+        catch (JsonException)
+        {
+            return null;
+        }
     }
 
     /// <summary>

@@ -327,6 +327,7 @@ public abstract class PagedComponentBase<TService, TDto, TKey>
         // The previous filter is kept so that the selection is reset only when the filter text
         // actually changes.
         var filter = Filter;
+        var sorting = Sorting;
 
         List<string> sortStrings = [];
         foreach (var td in queryModel.SortModel)
@@ -346,10 +347,16 @@ public abstract class PagedComponentBase<TService, TDto, TKey>
         {
             Sorting = sortStrings.JoinAsString(", ");
         }
+        else
+        {
+            // With every sort cleared, the old order is dropped too.
+            Sorting = string.Empty;
+        }
 
         List<string> filterStrings = [];
         foreach (var filterModel in queryModel.FilterModel)
         {
+            var columnStart = filterStrings.Count;
             foreach (var tableFilter in filterModel.Filters)
             {
                 // A filter with no value is skipped, except for IsNull and IsNotNull, which take
@@ -413,7 +420,7 @@ public abstract class PagedComponentBase<TService, TDto, TKey>
                         op = $"<= {filterObj}";
                         break;
                     case TableFilterCompareOperator.Condition:
-                        op = $"== {TableFilterCompareOperator.Condition.ToString().ToLower()}";
+                        op = $"== {filterObj}";
                         break;
                     case TableFilterCompareOperator.NotEquals:
                         op = $".Equals({filterObj}) == false";
@@ -439,12 +446,25 @@ public abstract class PagedComponentBase<TService, TDto, TKey>
                 // Name.Contains(\"x\")".
                 filterStrings.Add($"{filterConnector} {filterModel.FieldName}{op}");
             }
+
+            // As in the table itself, a column's clauses are bracketed, its first connector is
+            // dropped, and columns join by "and": "and (IsEnabled.Equals(True) or ...)".
+            if (filterStrings.Count > columnStart)
+            {
+                filterStrings[columnStart] = "and (" + filterStrings[columnStart].Split(' ', 2)[1];
+                filterStrings[^1] += ")";
+            }
         }
 
         if (filterStrings.Count > 0)
         {
-            // The first clause's connector ("and " or "or ") is cut.
+            // The first column's leading "and " is cut.
             Filter = filterStrings.JoinAsString(" ").Split(' ', 2)[1];
+        }
+        else if (!Filter.IsNullOrWhiteSpace())
+        {
+            // With every column filter removed, the old predicate is dropped too.
+            Filter = string.Empty;
         }
 
         // Rows chosen under another filter may no longer match, so the selection is cleared.
@@ -453,7 +473,8 @@ public abstract class PagedComponentBase<TService, TDto, TKey>
             SelectionStore.Reset();
         }
 
-        if (!Sorting.IsNullOrWhiteSpace() || !Filter.IsNullOrWhiteSpace())
+        // A sort or filter that was just cleared reloads as well.
+        if (!Sorting.IsNullOrWhiteSpace() || !Filter.IsNullOrWhiteSpace() || !sorting.IsNullOrWhiteSpace() || !filter.IsNullOrWhiteSpace())
         {
             await LoadDataIfNeededAsync(() => LoadDataAsync());
         }

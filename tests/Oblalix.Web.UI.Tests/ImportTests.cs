@@ -90,6 +90,8 @@ public class ImportTests : UiTestContext
         Menu(1);
         await Upload("x.xlsx", UploadState.Fail, 0);
         Assert.Equal("上传失败", Title);
+        await Upload(response: """{"error":"网关错误"}""");
+        Assert.Equal(("上传失败", "未获取到上传文件信息，请重新选择文件后再导入。"), (Title, Description));
 
         var pending = new TaskCompletionSource<ImportResult>();
         _service.Import = _ => pending.Task;
@@ -101,6 +103,17 @@ public class ImportTests : UiTestContext
         await import;
         Assert.Equal("选择要导入的文件", Title);
         Assert.Equal(1, _imported);
+
+        // A stale import that fails neither shows its failure nor stops the running import's timer.
+        var failing = new TaskCompletionSource<ImportResult>();
+        _service.Import = _ => failing.Task;
+        var stale = Upload();
+        Menu(1);
+        _service.Import = _ => new TaskCompletionSource<ImportResult>().Task;
+        _ = Upload();
+        failing.SetException(new UserFriendlyException("旧文件有误"));
+        await stale;
+        _toolbar.WaitForAssertion(() => Assert.Equal(("正在导入数据", "正在导入，请稍候…（已用 1 秒）"), (Title, Description)), TimeSpan.FromSeconds(3));
     }
 
     [Fact]

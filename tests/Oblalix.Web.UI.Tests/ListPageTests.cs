@@ -63,16 +63,26 @@ public class ListPageTests : UiTestContext
         var query = Query(
             [new SortModel<string>(0, 1, "Name", SortDirection.Ascending), new SortModel<string>(1, 2, "Code", SortDirection.Descending)],
             Filter<string>("Name", "a\"b\\c", TableFilterCompareOperator.Contains),
-            Filter<int>("Stock", 5, TableFilterCompareOperator.GreaterThan, TableFilterCondition.Or),
+            new FilterModel<int>(0, "Stock", null, [new TableFilter(string.Empty, 5, true, TableFilterCompareOperator.GreaterThan, TableFilterCondition.Or),
+                new TableFilter(string.Empty, 2, true, TableFilterCompareOperator.LessThan, TableFilterCondition.Or)], TableFilterType.FieldType),
             Filter<string>("Code", null, TableFilterCompareOperator.IsNull),
             Filter<bool>("Locked", true, TableFilterCompareOperator.Equals),
+            Filter<bool>("Locked", false, TableFilterCompareOperator.Condition),
             Filter<string>("Name", null, TableFilterCompareOperator.Equals));
 
         await page.InvokeAsync(() => page.Instance.Change(query));
 
         Assert.Equal("Name asc, Code desc", page.Instance.SortingValue);
-        Assert.Equal("Name.Contains(\"a\\\"b\\\\c\") or Stock> 5 and Code== null and Locked.Equals(True)", page.Instance.FilterValue);
+        Assert.Equal("(Name.Contains(\"a\\\"b\\\\c\")) and (Stock> 5 or Stock< 2) and (Code== null) and (Locked.Equals(True)) and (Locked== False)",
+            page.Instance.FilterValue);
         Assert.Equal($"list 0 8 Name asc, Code desc {page.Instance.FilterValue}", Service.Calls[^1]);
+
+        // The table reports every sort and filter removed.
+        await page.InvokeAsync(() => page.Instance.Change(Query([])));
+        Assert.Equal(("", ""), (page.Instance.SortingValue, page.Instance.FilterValue));
+        Assert.Equal("list 0 8  ", Service.Calls[^1]);
+
+        await page.InvokeAsync(() => page.Instance.Change(query));
 
         await page.InvokeAsync(() => page.Instance.Reset());
         Assert.Equal(("", ""), (page.Instance.SortingValue, page.Instance.FilterValue));
@@ -94,7 +104,7 @@ public class ListPageTests : UiTestContext
         Assert.Equal(1, page.Instance.Store.Count);
 
         await page.InvokeAsync(() => page.Instance.Change(Query([], Filter<string>("Name", "R", TableFilterCompareOperator.NotEquals, TableFilterCondition.Or))));
-        Assert.Equal("Name.Equals(\"R\") == false", page.Instance.FilterValue);
+        Assert.Equal("(Name.Equals(\"R\") == false)", page.Instance.FilterValue);
         Assert.Equal(0, page.Instance.Store.Count);
     }
 
