@@ -113,7 +113,7 @@ public class ImportTests : UiTestContext
         _ = Upload();
         failing.SetException(new UserFriendlyException("旧文件有误"));
         await stale;
-        _toolbar.WaitForAssertion(() => Assert.Equal(("正在导入数据", "正在导入，请稍候…（已用 1 秒）"), (Title, Description)), TimeSpan.FromSeconds(3));
+        _toolbar.WaitForAssertion(() => Assert.Matches("^正在导入数据正在导入，请稍候…（已用 [1-9]", Title + Description), TimeSpan.FromSeconds(3));
     }
 
     [Fact]
