@@ -38,28 +38,28 @@ public class CopyTextButton : WeComponentBase
     }
 
     /// <inheritdoc />
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<FluentButton>(0);
-        __builder.AddComponentParameter(1, "Appearance", "text");
-        __builder.AddComponentParameter(2, "Class", "copy-text-btn");
-        __builder.AddComponentParameter(3, "Style", "height:22px;border:none;");
-        __builder.AddComponentParameter(4, "Title", (string)L["Action:Copy"]);
-        __builder.AddComponentParameter(5, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, CopyAsync));
-        __builder.AddComponentParameter(6, "ChildContent", (RenderFragment)((__builder2) =>
+        builder.OpenComponent<FluentButton>(0);
+        builder.AddComponentParameter(1, "Appearance", "text");
+        builder.AddComponentParameter(2, "Class", "copy-text-btn");
+        builder.AddComponentParameter(3, "Style", "height:22px;border:none;");
+        builder.AddComponentParameter(4, "Title", (string)L["Action:Copy"]);
+        builder.AddComponentParameter(5, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, CopyAsync));
+        builder.AddComponentParameter(6, "ChildContent", (RenderFragment)(buttonContent =>
         {
-            __builder2.AddMarkupContent(7, "<svg class=\"copy-text-icon\" width=\"12\" height=\"12\" viewBox=\"0 0 24 24\" fill=\"none\" stroke=\"currentColor\" stroke-width=\"2\" stroke-linecap=\"round\" stroke-linejoin=\"round\" aria-hidden=\"true\"><rect x=\"9\" y=\"9\" width=\"13\" height=\"13\" rx=\"2\"></rect> <path d=\"M5 15H4a2 2 0 0 1-2-2V4a2 2 0 0 1 2-2h9a2 2 0 0 1 2 2v1\"></path></svg>");
+            buttonContent.AddMarkupContent(7, "<svg class=\"copy-text-icon\" width=\"12\" height=\"12\" viewBox=\"0 0 24 24\" fill=\"none\" stroke=\"currentColor\" stroke-width=\"2\" stroke-linecap=\"round\" stroke-linejoin=\"round\" aria-hidden=\"true\"><rect x=\"9\" y=\"9\" width=\"13\" height=\"13\" rx=\"2\"></rect> <path d=\"M5 15H4a2 2 0 0 1-2-2V4a2 2 0 0 1 2-2h9a2 2 0 0 1 2 2v1\"></path></svg>");
             // Custom content replaces only the default label. The icon is always rendered.
             if (ChildContent != null)
             {
-                __builder2.AddContent(8, ChildContent);
+                buttonContent.AddContent(8, ChildContent);
             }
             else
             {
-                __builder2.AddContent(9, (string)L["Action:Copy"]);
+                buttonContent.AddContent(9, (string)L["Action:Copy"]);
             }
         }));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 
     private async Task CopyAsync()

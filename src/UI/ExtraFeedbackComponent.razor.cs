@@ -14,12 +14,12 @@ public class ExtraFeedbackComponent<TData, TComponent> : RawFeedbackComponent<TD
     private readonly Dictionary<string, object> parameters = [];
 
     /// <inheritdoc />
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<DynamicComponent>(0);
-        __builder.AddComponentParameter(1, "Type", typeof(TComponent));
-        __builder.AddComponentParameter(2, "Parameters", parameters);
-        __builder.CloseComponent();
+        builder.OpenComponent<DynamicComponent>(0);
+        builder.AddComponentParameter(1, "Type", typeof(TComponent));
+        builder.AddComponentParameter(2, "Parameters", parameters);
+        builder.CloseComponent();
     }
 
     /// <inheritdoc />

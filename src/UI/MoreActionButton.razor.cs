@@ -21,23 +21,23 @@ public class MoreActionButton : WeComponentBase
     }
 
     /// <inheritdoc />
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class", "more-action-btn-wrap");
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "more-action-btn-wrap");
         // The tooltip sits on the wrapping div rather than on the button itself.
-        __builder.AddAttribute(2, "title", (string)L["Action:More"]);
-        __builder.OpenComponent<FluentButton>(4);
+        builder.AddAttribute(2, "title", (string)L["Action:More"]);
+        builder.OpenComponent<FluentButton>(4);
         // HasBorder switches between the bordered default appearance and the borderless text
         // appearance.
-        __builder.AddComponentParameter(5, "Appearance", HasBorder ? "default" : "text");
-        __builder.AddComponentParameter(6, "Size", "small");
-        __builder.AddComponentParameter(7, "ChildContent", (RenderFragment)((__builder2) =>
+        builder.AddComponentParameter(5, "Appearance", HasBorder ? "default" : "text");
+        builder.AddComponentParameter(6, "Size", "small");
+        builder.AddComponentParameter(7, "ChildContent", (RenderFragment)(buttonContent =>
         {
-            __builder2.OpenComponent<SvgMore>(8);
-            __builder2.CloseComponent();
+            buttonContent.OpenComponent<SvgMore>(8);
+            buttonContent.CloseComponent();
         }));
-        __builder.CloseComponent();
-        __builder.CloseElement();
+        builder.CloseComponent();
+        builder.CloseElement();
     }
 }

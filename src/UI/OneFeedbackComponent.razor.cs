@@ -14,25 +14,25 @@ public class OneFeedbackComponent<TData, TComponent> : RawFeedbackComponent<TDat
     private DynamicComponent? ContentComponent;
 
     /// <inheritdoc />
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<CascadingValue<ModalRef>>(0);
+        builder.OpenComponent<CascadingValue<ModalRef>>(0);
         // If FeedbackRef is not a ModalRef, the cascaded value is null.
-        __builder.AddComponentParameter(1, "Value", FeedbackRef as ModalRef);
+        builder.AddComponentParameter(1, "Value", FeedbackRef as ModalRef);
         // Consumers must use [CascadingParameter(Name = "ModalRef")] to receive the value, since
         // it is cascaded by name.
-        __builder.AddComponentParameter(2, "Name", "ModalRef");
-        __builder.AddComponentParameter(3, "ChildContent", (RenderFragment)((__builder2) =>
+        builder.AddComponentParameter(2, "Name", "ModalRef");
+        builder.AddComponentParameter(3, "ChildContent", (RenderFragment)(cascadedContent =>
         {
-            __builder2.OpenComponent<DynamicComponent>(4);
-            __builder2.AddComponentParameter(5, "Type", typeof(TComponent));
-            __builder2.AddComponentParameter(6, "Parameters", parameters);
+            cascadedContent.OpenComponent<DynamicComponent>(4);
+            cascadedContent.AddComponentParameter(5, "Type", typeof(TComponent));
+            cascadedContent.AddComponentParameter(6, "Parameters", parameters);
             // The reference gives ResolveContentInstance the rendered TComponent. It stays null
             // until the first render completes.
-            __builder2.AddComponentReferenceCapture(7, (__value) => ContentComponent = (DynamicComponent)__value);
-            __builder2.CloseComponent();
+            cascadedContent.AddComponentReferenceCapture(7, component => ContentComponent = (DynamicComponent)component);
+            cascadedContent.CloseComponent();
         }));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 
     /// <inheritdoc />

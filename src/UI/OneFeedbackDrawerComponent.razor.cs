@@ -12,21 +12,21 @@ public class OneFeedbackDrawerComponent<TData, TComponent> : FeedbackComponent<T
     private readonly Dictionary<string, object> parameters = [];
 
     /// <inheritdoc />
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<CascadingValue<DrawerRef>>(0);
+        builder.OpenComponent<CascadingValue<DrawerRef>>(0);
         // If FeedbackRef is not a DrawerRef, the cascaded value is null.
-        __builder.AddComponentParameter(1, "Value", FeedbackRef as DrawerRef);
+        builder.AddComponentParameter(1, "Value", FeedbackRef as DrawerRef);
         // Consumers must use [CascadingParameter(Name = "DrawerRef")] to receive the value.
-        __builder.AddComponentParameter(2, "Name", "DrawerRef");
-        __builder.AddComponentParameter(3, "ChildContent", (RenderFragment)((__builder2) =>
+        builder.AddComponentParameter(2, "Name", "DrawerRef");
+        builder.AddComponentParameter(3, "ChildContent", (RenderFragment)(cascadedContent =>
         {
-            __builder2.OpenComponent<DynamicComponent>(4);
-            __builder2.AddComponentParameter(5, "Type", typeof(TComponent));
-            __builder2.AddComponentParameter(6, "Parameters", parameters);
-            __builder2.CloseComponent();
+            cascadedContent.OpenComponent<DynamicComponent>(4);
+            cascadedContent.AddComponentParameter(5, "Type", typeof(TComponent));
+            cascadedContent.AddComponentParameter(6, "Parameters", parameters);
+            cascadedContent.CloseComponent();
         }));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 
     /// <inheritdoc />

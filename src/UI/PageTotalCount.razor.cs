@@ -28,45 +28,45 @@ public class PageTotalCount : ComponentBase
 
     private string? id;
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "span");
-        __builder.AddAttribute(1, "class", "table-total");
-        __builder.AddAttribute(2, "id", id);
-        __builder.OpenElement(3, "span");
-        __builder.AddMarkupContent(4, "共 ");
-        __builder.AddContent(5, Total);
-        __builder.AddMarkupContent(6, " 条记录，每页显示");
-        __builder.CloseElement();
-        __builder.AddMarkupContent(7, " ");
-        __builder.OpenComponent<Select<int, string>>(8);
-        __builder.AddComponentParameter(9, "DefaultValue", PageSize);
+        builder.OpenElement(0, "span");
+        builder.AddAttribute(1, "class", "table-total");
+        builder.AddAttribute(2, "id", id);
+        builder.OpenElement(3, "span");
+        builder.AddMarkupContent(4, "共 ");
+        builder.AddContent(5, Total);
+        builder.AddMarkupContent(6, " 条记录，每页显示");
+        builder.CloseElement();
+        builder.AddMarkupContent(7, " ");
+        builder.OpenComponent<Select<int, string>>(8);
+        builder.AddComponentParameter(9, "DefaultValue", PageSize);
         // Selecting a size stores its label in PageSizeStr, which is echoed in the last span of
         // the footer, and hands it on to OnPageSize. The options carry no item, so the label comes
         // from the selected value.
-        __builder.AddComponentParameter(10, "ValueChanged", EventCallback.Factory.Create<int>(this, (int size) =>
+        builder.AddComponentParameter(10, "ValueChanged", EventCallback.Factory.Create<int>(this, (int size) =>
         {
             PageSizeStr = size.ToString();
             OnPageSize?.Invoke(PageSizeStr);
         }));
-        __builder.AddComponentParameter(11, "Style", "width: 80px;");
-        __builder.AddComponentParameter(12, "SelectOptions", (RenderFragment)((__builder2) =>
+        builder.AddComponentParameter(11, "Style", "width: 80px;");
+        builder.AddComponentParameter(12, "SelectOptions", (RenderFragment)(selectOptions =>
         {
             foreach (var size in PageSizeItems)
             {
-                __builder2.OpenComponent<SelectOption<int, string>>(13);
-                __builder2.AddComponentParameter(14, "Label", size.ToString());
-                __builder2.AddComponentParameter(15, "Value", size);
-                __builder2.CloseComponent();
+                selectOptions.OpenComponent<SelectOption<int, string>>(13);
+                selectOptions.AddComponentParameter(14, "Label", size.ToString());
+                selectOptions.AddComponentParameter(15, "Value", size);
+                selectOptions.CloseComponent();
             }
         }));
-        __builder.CloseComponent();
-        __builder.AddMarkupContent(16, " ");
-        __builder.AddMarkupContent(17, "<span>条记录</span> ");
-        __builder.OpenElement(18, "span");
-        __builder.AddContent(19, PageSizeStr);
-        __builder.CloseElement();
-        __builder.CloseElement();
+        builder.CloseComponent();
+        builder.AddMarkupContent(16, " ");
+        builder.AddMarkupContent(17, "<span>条记录</span> ");
+        builder.OpenElement(18, "span");
+        builder.AddContent(19, PageSizeStr);
+        builder.CloseElement();
+        builder.CloseElement();
     }
 
     protected override void OnInitialized()

@@ -17,24 +17,24 @@ public class ZenModeButton : WeComponentBase, IDisposable
     }
 
     /// <inheritdoc />
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<FluentButton>(0);
-        __builder.AddComponentParameter(1, "Appearance", "text");
-        __builder.AddComponentParameter(2, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, ToggleZenMode));
-        __builder.AddComponentParameter(3, "ChildContent", (RenderFragment)((__builder2) =>
+        builder.OpenComponent<FluentButton>(0);
+        builder.AddComponentParameter(1, "Appearance", "text");
+        builder.AddComponentParameter(2, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, ToggleZenMode));
+        builder.AddComponentParameter(3, "ChildContent", (RenderFragment)(buttonContent =>
         {
             // Shows the restore icon while in zen mode and the maximize icon otherwise.
             if (LayoutState.IsZenMode)
             {
-                __builder2.AddMarkupContent(4, "<span class=\"zen-restore-icon\"></span>");
+                buttonContent.AddMarkupContent(4, "<span class=\"zen-restore-icon\"></span>");
             }
             else
             {
-                __builder2.AddMarkupContent(5, "<span class=\"zen-maximize-icon\"></span>");
+                buttonContent.AddMarkupContent(5, "<span class=\"zen-maximize-icon\"></span>");
             }
         }));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 
     protected override void OnInitialized()
