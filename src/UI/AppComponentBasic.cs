@@ -114,15 +114,14 @@ public abstract class AppComponentBasic : WeComponentBase, IAsyncDisposable
           where T : class
           where TForm : WeComponentBase
     {
-        var _option = new ExpandInputOption<T>()
+        var option = new ExpandInputOption<T>()
         {
             MasterData = input,
             IsEdit = isEdit
         };
         // TForm is hosted inside OneFeedbackComponent, and the same option object type is both the
         // modal's input and its result.
-        var _dialog = ModalService.CreateModal<OneFeedbackComponent<ExpandInputOption<T>, TForm>, ExpandInputOption<T>, ExpandInputOption<T>>(modalOptions, _option);
-        return _dialog;
+        return ModalService.CreateModal<OneFeedbackComponent<ExpandInputOption<T>, TForm>, ExpandInputOption<T>, ExpandInputOption<T>>(modalOptions, option);
     }
 
     /// <summary>
@@ -156,14 +155,13 @@ public abstract class AppComponentBasic : WeComponentBase, IAsyncDisposable
         where T : class
         where TForm : WeComponentBase
     {
-        var _option = new ExpandInputOption<T>()
+        var option = new ExpandInputOption<T>()
         {
             MasterData = input,
             IsEdit = false // Drawer通常用于创建或查看详情
         };
-        var _drawer = await DrawerService.CreateAsync<OneFeedbackDrawerComponent<ExpandInputOption<T>, TForm>, ExpandInputOption<T>, ExpandInputOption<T>>(
-            drawerOptions, _option);
-        return _drawer;
+        return await DrawerService.CreateAsync<OneFeedbackDrawerComponent<ExpandInputOption<T>, TForm>, ExpandInputOption<T>, ExpandInputOption<T>>(
+            drawerOptions, option);
     }
 
     protected bool AutoBreadcrumbEnabled { get; set; } = false;
@@ -518,7 +516,7 @@ public abstract class AppComponentBasic : WeComponentBase, IAsyncDisposable
                 throw;
             // Multiple validation errors become one line separated by "~". For example, errors "A"
             // and "B" show as "A~B".
-            await ErrorMessageAsync(string.Join("~", ex.ValidationErrors.Select(t => t.ErrorMessage).ToArray()));
+            await ErrorMessageAsync(string.Join("~", ex.ValidationErrors.Select(t => t.ErrorMessage)));
         }
         catch (UserFriendlyException ex)
         {

@@ -91,7 +91,7 @@ public class BreadcrumbComponent : ComponentBase
                     if (item.Icon is not null)
                     {
                         contentBuilder.OpenComponent<Icon>(5);
-                        contentBuilder.AddComponentParameter(6, "Type", item.Icon.ToString());
+                        contentBuilder.AddComponentParameter(6, "Type", item.Icon);
                         contentBuilder.AddComponentParameter(7, "Theme", IconThemeType.Outline);
                         contentBuilder.CloseComponent();
                     }

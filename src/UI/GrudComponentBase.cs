@@ -21,7 +21,7 @@ public abstract class GrudComponentBase<TAppService, TGetListOutputDto, TKey> : 
         {
             await ModalService.ConfirmAsync(new ConfirmOptions
             {
-                TitleTemplate = ModalTitleFragment((string)L["Tips:DeleteConfirm"]),
+                TitleTemplate = ModalTitleFragment(L["Tips:DeleteConfirm"]),
                 Content = deleteName ?? "",
                 OnOk = async (_) =>
                 {
@@ -127,12 +127,11 @@ public abstract class GrudComponentBase<TAppService, TGetListOutputDto, TKey> : 
     {
         await TryCatchAsync(async () =>
         {
-            var deletedNumber = 0;
             var ids = SelectedRows.Select(x => x.Id);
             // Each id is sent once even if several selected rows share it, and the ids are
             // materialized once before the call.
             ids = [.. ids.Distinct()];   // 删除重复项
-            deletedNumber = await AppService.DeleteManyAsync(ids);
+            var deletedNumber = await AppService.DeleteManyAsync(ids);
             // Only a nonzero count reloads the list and clears the selection. With zero, the rows
             // stay selected.
             if (deletedNumber > 0)

@@ -74,7 +74,7 @@ public partial class ImageUploader : ComponentBase
         return null;
     }
 
-    private async Task OnUploadCompleted(AntDesign.UploadInfo uploadInfo)
+    private async Task OnUploadCompleted(UploadInfo uploadInfo)
     {
         if (uploadInfo?.File == null) return;
 
@@ -88,7 +88,7 @@ public partial class ImageUploader : ComponentBase
             if (string.IsNullOrWhiteSpace(json)) return;
 
             // 反序列化为 List<UploadFileInfo>
-            var fileInfos = System.Text.Json.JsonSerializer.Deserialize<List<UploadFileInfo>>(
+            var fileInfos = JsonSerializer.Deserialize<List<UploadFileInfo>>(
                 json,
                 JsonSerializerOptions.Web);
 

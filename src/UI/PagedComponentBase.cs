@@ -210,8 +210,6 @@ public abstract class PagedComponentBase<TService, TDto, TKey>
             // text throws a FormatException.
             BorderVisibility = Convert.ToBoolean(tableBordered);
         }
-
-        await Task.CompletedTask;
     }
 
     protected async override Task OnParametersSetAsync()
@@ -330,17 +328,17 @@ public abstract class PagedComponentBase<TService, TDto, TKey>
         var sorting = Sorting;
 
         List<string> sortStrings = [];
-        foreach (var td in queryModel.SortModel)
+        foreach (var sortModel in queryModel.SortModel)
         {
-            if (td.SortDirection == SortDirection.None)
+            if (sortModel.SortDirection == SortDirection.None)
             {
                 continue;
             }
 
-            var direction = td.SortDirection == SortDirection.Ascending ? "asc" : "desc";
+            var direction = sortModel.SortDirection == SortDirection.Ascending ? "asc" : "desc";
             // Produces clauses such as "Name asc". Several sorted columns join as "Name asc,
             // CreationTime desc".
-            sortStrings.Add($"{td.FieldName} {direction}");
+            sortStrings.Add($"{sortModel.FieldName} {direction}");
         }
 
         if (sortStrings.Count != 0)
@@ -366,9 +364,8 @@ public abstract class PagedComponentBase<TService, TDto, TKey>
                     continue;
                 }
 
-                TableFilterCondition connector = tableFilter.FilterCondition;
                 string filterConnector;
-                if (connector.ToString() == "And")
+                if (tableFilter.FilterCondition == TableFilterCondition.And)
                 {
                     filterConnector = "and";
                 }
@@ -426,10 +423,10 @@ public abstract class PagedComponentBase<TService, TDto, TKey>
                         op = $".Equals({filterObj}) == false";
                         break;
                     case TableFilterCompareOperator.IsNull:
-                        op = $"== null";
+                        op = "== null";
                         break;
                     case TableFilterCompareOperator.IsNotNull:
-                        op = $"!= null";
+                        op = "!= null";
                         break;
                     case TableFilterCompareOperator.NotContains:
                         op = $".Contains({filterObj}) == false";

@@ -61,8 +61,7 @@ public class RawFeedbackComponent<TData> : FeedbackComponent<TData, TData>
         }
         catch (Volo.Abp.Validation.AbpValidationException ex)
         {
-            IEnumerable<string> validationMsg = ex.ValidationErrors.Select(t => t.ErrorMessage);
-            await DisplayErrorMessageAsync(string.Join("；", validationMsg.ToArray()));
+            await DisplayErrorMessageAsync(string.Join("；", ex.ValidationErrors.Select(t => t.ErrorMessage)));
             args.Cancel = true;
         }
         catch (Volo.Abp.BusinessException bex)
