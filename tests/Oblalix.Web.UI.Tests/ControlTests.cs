@@ -9,7 +9,7 @@ public class ControlTests : UiTestContext
     private static UploadInfo Answer(string json) => new() { File = new UploadFileItem { FileName = "a.png", Response = json } };
 
     [Fact]
-    public void J13_Breadcrumb_HomeFromLongestPrefixCallerItemsAndTitle()
+    public void Breadcrumb_HomeFromLongestPrefixCallerItemsAndTitle()
     {
         BreadcrumbHome.Register("/crm", "/crm/home");
         BreadcrumbHome.Register(" crm/orders/ ", "/crm/orders/home");
@@ -32,7 +32,7 @@ public class ControlTests : UiTestContext
     }
 
     [Fact]
-    public void J14_YesNoPicker_RadioAndSelectModes()
+    public void YesNoPicker_RadioAndSelectModes()
     {
         bool? value = true;
         var radio = Render<YesNoPicker>(p => p.Add(x => x.Value, value).Add(x => x.ValueChanged, (bool? v) => value = v));
@@ -46,7 +46,7 @@ public class ControlTests : UiTestContext
     }
 
     [Fact]
-    public void J15_IsEnabledPicker_RadioAndSelectModes()
+    public void IsEnabledPicker_RadioAndSelectModes()
     {
         bool? value = null;
         var radio = Render<IsEnabledPicker>(p => p.Add(x => x.ValueChanged, (bool? v) => value = v));
@@ -60,7 +60,7 @@ public class ControlTests : UiTestContext
     }
 
     [Fact]
-    public void J16_CodeNamePicker_NameFollowsValueAndEmptyOptionsShowOneDisabledItem()
+    public void CodeNamePicker_NameFollowsValueAndEmptyOptionsShowOneDisabledItem()
     {
         string? name = "old";
         List<OptionDto> options = [new() { Value = "A", Name = "甲" }, new() { Value = "B", Name = "乙" }];
@@ -80,7 +80,7 @@ public class ControlTests : UiTestContext
     }
 
     [Fact]
-    public async Task J17_ImageUploader_UploadsUpToMaxCountJoinsGatewayAndRemoves()
+    public async Task ImageUploader_UploadsUpToMaxCountJoinsGatewayAndRemoves()
     {
         List<UploadFileInfo>? bound = [new() { Url = "/f/1", FileName = "1" }];
         var uploader = Render<ImageUploader>(p => p.Add(x => x.ImageUrls, bound).Add(x => x.MaxCount, 3).Add(x => x.CategoryId, "cat")
@@ -103,7 +103,7 @@ public class ControlTests : UiTestContext
     }
 
     [Fact]
-    public async Task J18_AvatarUploader_UploadIgnoresBadAnswersAndRemovesAfterConfirm()
+    public async Task AvatarUploader_UploadIgnoresBadAnswersAndRemovesAfterConfirm()
     {
         string? url = null;
         var avatar = Render<AvatarUploader>(p => p.Add(x => x.Initial, "物").Add(x => x.AvatarUrlChanged, (string v) => url = v));
@@ -124,7 +124,7 @@ public class ControlTests : UiTestContext
     }
 
     [Fact]
-    public async Task J20_Export_LocksWhileRunningAndUnlocksAfterAThrow()
+    public async Task Export_LocksWhileRunningAndUnlocksAfterAThrow()
     {
         var release = new TaskCompletionSource();
         var calls = 0;
@@ -144,7 +144,7 @@ public class ControlTests : UiTestContext
     }
 
     [Fact]
-    public void J21_CopyText_CopiesThroughJsAndReportsTheResult()
+    public void CopyText_CopiesThroughJsAndReportsTheResult()
     {
         JSInterop.Setup<bool>("copyClipboard", "M001").SetResult(true);
         JSInterop.Setup<bool>("copyClipboard", "M002").SetResult(false);
@@ -157,7 +157,7 @@ public class ControlTests : UiTestContext
     }
 
     [Fact]
-    public void J22_ZenMode_TogglesTheLayoutStateAndIcon()
+    public void ZenMode_TogglesTheLayoutStateAndIcon()
     {
         var layout = Get<LayoutStateService>();
         var changes = 0;
@@ -174,7 +174,7 @@ public class ControlTests : UiTestContext
     }
 
     [Fact]
-    public void J23_ColumnToggle_TipAndIconFollowHidden()
+    public void ColumnToggle_TipAndIconFollowHidden()
     {
         var clicks = 0;
         var toggle = Render<ColumnToggleButton>(p => p.Add(x => x.Hidden, true).Add(x => x.OnClick, () => clicks++));
@@ -188,7 +188,7 @@ public class ControlTests : UiTestContext
     }
 
     [Fact]
-    public void J24_MoreAction_BorderedOrTextWithLocalizedTitle()
+    public void MoreAction_BorderedOrTextWithLocalizedTitle()
     {
         var text = Render<MoreActionButton>();
         Assert.Equal("更多操作", text.Find(".more-action-btn-wrap").GetAttribute("title"));
@@ -197,7 +197,7 @@ public class ControlTests : UiTestContext
     }
 
     [Fact]
-    public void J25_Back_GoesToUrlAndBlankDoesNothing()
+    public void Back_GoesToUrlAndBlankDoesNothing()
     {
         var nav = Get<NavigationManager>();
         Render<BackButton>(p => p.Add(x => x.Url, " ")).Find("button").Click();
@@ -207,7 +207,7 @@ public class ControlTests : UiTestContext
     }
 
     [Fact]
-    public void J26_FooterSectionAndMenuBits()
+    public void FooterSectionAndMenuBits()
     {
         string? chosen = null;
         var footer = Render<PageTotalCount>(p => p.Add(x => x.Total, 42).Add(x => x.PageSize, 10).Add(x => x.PageSizeItems, new[] { 10, 20 })
@@ -232,7 +232,7 @@ public class ControlTests : UiTestContext
     }
 
     [Fact]
-    public async Task J27_ExceptionInformer_FriendlyMessageOrFixedText()
+    public async Task ExceptionInformer_FriendlyMessageOrFixedText()
     {
         var informer = Get<IWeExceptionInformer>();
         await Container.InvokeAsync(() => informer.InformAsync(new UserFriendlyException("外部系统未连接")));

@@ -5,7 +5,7 @@ public class DialogTests : UiTestContext
     private void ClickOk() => Container.Find(".ant-modal-footer .ant-btn-primary").Click();
 
     [Fact]
-    public async Task J6_Dialog_ValidatesThenSavesAndCloses()
+    public async Task Dialog_ValidatesThenSavesAndCloses()
     {
         var page = RenderPage();
         var input = new Row();
@@ -62,7 +62,7 @@ public class DialogTests : UiTestContext
     }
 
     [Fact]
-    public async Task J7_Drawer_ShowsTheFormWithItsDrawerRef()
+    public async Task Drawer_ShowsTheFormWithItsDrawerRef()
     {
         var page = RenderPage();
         await page.InvokeAsync(() => page.Instance.Drawer(new Row { Name = "shown" }));
@@ -70,7 +70,7 @@ public class DialogTests : UiTestContext
     }
 
     [Fact]
-    public async Task J8_ExtraDialog_GivesTheFormItsExtraDataAndValidates()
+    public async Task ExtraDialog_GivesTheFormItsExtraDataAndValidates()
     {
         var page = RenderPage();
         var input = new ExpandInputOption<Row, string> { MasterData = new Row(), ExtraData1 = "extra" };

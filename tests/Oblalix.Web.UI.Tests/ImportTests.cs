@@ -42,7 +42,7 @@ public class ImportTests : UiTestContext
     private string Description => _toolbar.Find(".ei-desc").TextContent;
 
     [Fact]
-    public async Task J19_Import_TemplateSuccessValidationFailureAndFailure()
+    public async Task Import_TemplateSuccessValidationFailureAndFailure()
     {
         Menu(0);
         Assert.Equal(["模板.xlsx", "AQ=="], JSInterop.VerifyInvoke("saveAsFile").Arguments);

@@ -15,7 +15,7 @@ public class ListPageTests : UiTestContext
     private string Uri => Get<NavigationManager>().Uri;
 
     [Fact]
-    public async Task J1_PagedList_LoadsPagesAndFollowsSettings()
+    public async Task PagedList_LoadsPagesAndFollowsSettings()
     {
         var page = RenderPage();
 
@@ -57,7 +57,7 @@ public class ListPageTests : UiTestContext
     }
 
     [Fact]
-    public async Task J2_SortAndFilter_BuildStringsForTheServiceAndResetClearsThem()
+    public async Task SortAndFilter_BuildStringsForTheServiceAndResetClearsThem()
     {
         var page = RenderPage();
         var query = Query(
@@ -109,7 +109,7 @@ public class ListPageTests : UiTestContext
     }
 
     [Fact]
-    public async Task J3_Selection_StaysAcrossPagesWithHeaderStatesAndDisabledRows()
+    public async Task Selection_StaysAcrossPagesWithHeaderStatesAndDisabledRows()
     {
         Service.Rows[1].Locked = true;
         var page = RenderPage(4);
@@ -142,7 +142,7 @@ public class ListPageTests : UiTestContext
     }
 
     [Fact]
-    public async Task J4_DeleteOne_ConfirmsUnlessShiftAndShowsRefusals()
+    public async Task DeleteOne_ConfirmsUnlessShiftAndShowsRefusals()
     {
         var page = RenderPage();
 
@@ -174,7 +174,7 @@ public class ListPageTests : UiTestContext
     }
 
     [Fact]
-    public async Task J5_DeleteSelected_SendsIdsAndClearsSelection_ZeroKeepsIt()
+    public async Task DeleteSelected_SendsIdsAndClearsSelection_ZeroKeepsIt()
     {
         var page = RenderPage();
         page.Instance.Store.AddRange(Service.Rows.Take(2));
@@ -194,7 +194,7 @@ public class ListPageTests : UiTestContext
     }
 
     [Fact]
-    public void J11_Permissions_FollowPolicies_ImportFollowsCreate_SignInChangeRechecks()
+    public void Permissions_FollowPolicies_ImportFollowsCreate_SignInChangeRechecks()
     {
         Auth.SetPolicies("p.create", "p.delete");
         var page = RenderPage();
@@ -226,7 +226,7 @@ public class ListPageTests : UiTestContext
     }
 
     [Fact]
-    public async Task J26_RowNumbersWithOffsetAndCtrlClickActivatesRow()
+    public async Task RowNumbersWithOffsetAndCtrlClickActivatesRow()
     {
         var page = RenderPage(5, 2);
         Assert.Equal("6", page.FindAll("tbody tr.ant-table-row td")[1].TextContent.Trim());

@@ -37,7 +37,7 @@ public class PageHelperTests : UiTestContext
 
     [Theory]
     [MemberData(nameof(Failures))]
-    public async Task J10_TryCatch_ShowsTheMessageOfEachKind(string expected, Exception failure)
+    public async Task TryCatch_ShowsTheMessageOfEachKind(string expected, Exception failure)
     {
         var page = RenderPage(8);
         await page.InvokeAsync(() => page.Instance.Try(() => throw failure));
@@ -98,7 +98,7 @@ public class PageHelperTests : UiTestContext
     }
 
     [Fact]
-    public async Task J9_RecordPage_LoadsOnceTitlesAndSavesThroughTryCatch()
+    public async Task RecordPage_LoadsOnceTitlesAndSavesThroughTryCatch()
     {
         var page = Render<TestRecordPage>();
 
@@ -111,7 +111,7 @@ public class PageHelperTests : UiTestContext
     }
 
     [Fact]
-    public async Task J12_FilesAndNavigationHelpers()
+    public async Task FilesAndNavigationHelpers()
     {
         var page = RenderPage(8);
 
