@@ -184,7 +184,7 @@ public class AvatarUploader : ComponentBase
         var showDelete = hasAvatar && ShowDeleteButton;
         // Example: Size 96 with remove shown gives two 48px halves; without it, the upload area
         // spans all 96px. Double division keeps odd sizes exact: 97 gives 48.5px.
-        var halfWidth = showDelete ? Size / 2d : Size;
+        var halfWidth = (showDelete ? Size / 2d : Size).ToString(System.Globalization.CultureInfo.InvariantCulture);
 
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "style", "display: inline-flex; align-items: center; gap: 12px;");
@@ -237,7 +237,7 @@ public class AvatarUploader : ComponentBase
         {
             uploadContent.OpenElement(24, "div");
             uploadContent.AddAttribute(25, "class", "avatar-uploader-half");
-            uploadContent.AddAttribute(26, "style", "width: " + halfWidth.ToString(System.Globalization.CultureInfo.InvariantCulture) + "px; height: " + Size + "px;");
+            uploadContent.AddAttribute(26, "style", "width: " + halfWidth + "px; height: " + Size + "px;");
             uploadContent.AddAttribute(27, "title", hasAvatar ? "更换头像" : "上传头像");
             uploadContent.OpenComponent<SvgUpload>(28);
             uploadContent.AddComponentParameter(29, "Width", "16");
@@ -254,7 +254,7 @@ public class AvatarUploader : ComponentBase
         {
             builder.OpenElement(32, "div");
             builder.AddAttribute(33, "class", "avatar-uploader-half avatar-uploader-half-delete");
-            builder.AddAttribute(34, "style", "width: " + halfWidth.ToString(System.Globalization.CultureInfo.InvariantCulture) + "px; height: " + Size + "px;");
+            builder.AddAttribute(34, "style", "width: " + halfWidth + "px; height: " + Size + "px;");
             builder.AddAttribute(35, "title", "移除头像");
             builder.AddAttribute(36, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, RemoveAvatarAsync));
             builder.OpenComponent<SvgClose>(37);
